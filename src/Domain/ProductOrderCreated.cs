@@ -1,0 +1,5 @@
+using SeldeLia.DevKit.Domain.Events;
+
+namespace SeldeLia.DevKit.Payment.Domain;
+
+public record ProductOrderCreated(string OrderId, decimal Price, string UserId, string PlanId, string DiscountId) : IDomainEvent;

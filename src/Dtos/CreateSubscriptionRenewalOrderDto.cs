@@ -1,0 +1,26 @@
+using System.ComponentModel.DataAnnotations;
+using SeldeLia.DevKit.Contracts.Domain;
+using SeldeLia.DevKit.Core.Resources;
+using SeldeLia.DevKit.Payment.Resources;
+
+namespace SeldeLia.DevKit.Payment.Dtos;
+
+public class CreateSubscriptionRenewalOrderDto
+{
+    [Display(Name = nameof(PaymentResource.Order_Price), ResourceType = typeof(PaymentResource))]
+    [Required(ErrorMessageResourceName = nameof(CoreResource.Required), ErrorMessageResourceType = typeof(CoreResource))]
+    public decimal Price { get; set; }
+
+    [Required(ErrorMessageResourceName = nameof(CoreResource.Required), ErrorMessageResourceType = typeof(CoreResource))]
+    public string UserId { get; set; } = null!;
+
+    [Required(ErrorMessageResourceName = nameof(CoreResource.Required), ErrorMessageResourceType = typeof(CoreResource))]
+    public string PlanId { get; set; } = null!;
+
+    [Display(Name = nameof(PaymentResource.Order_SubscriptionId), ResourceType = typeof(PaymentResource))]
+    [Required(ErrorMessageResourceName = nameof(CoreResource.Required), ErrorMessageResourceType = typeof(CoreResource))]
+    public string SubscriptionId { get; set; }
+
+    public PaymentGateway PaymentGateway { get; set; }
+    public Dictionary<string, string> Attributes { get; set; } = new();
+}

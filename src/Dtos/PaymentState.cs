@@ -1,0 +1,7 @@
+namespace SeldeLia.DevKit.Payment.Dtos;
+
+public enum PaymentState
+{
+  Completed,
+  RedirectRequired
+}

@@ -1,0 +1,70 @@
+using System.Threading;
+using System.Threading.Tasks;
+using AutoMapper;
+using SeldeLia.DevKit.Application.Queries;
+using SeldeLia.DevKit.Contracts.Services;
+using SeldeLia.DevKit.Core.Extensions;
+using SeldeLia.DevKit.Payment.Domain;
+using SeldeLia.DevKit.Payment.Dtos;
+using MediatR;
+using Microsoft.Extensions.Logging;
+
+namespace SeldeLia.DevKit.Payment.UseCases.Orders.GetOrderBySessionId;
+
+internal class GetOrderBySessionIdUseCase : BaseQueryHandler, IRequestHandler<GetOrderBySessionIdRequest, GetOrderDto?>
+{
+    private readonly IOrderRepository _orderRepository;
+    private readonly IPlanAccessorService _planAccessorService;
+    private readonly IDiscountAccessorService _discountAccessorService;
+    private readonly IUserAccessorService _userAccessorService;
+
+    public GetOrderBySessionIdUseCase(IMapper mapper, IOrderRepository orderRepository, ILogger<GetOrderBySessionIdUseCase> logger, IPlanAccessorService planAccessorService, IUserAccessorService userAccessorService, IDiscountAccessorService discountAccessorService) : base(mapper, logger)
+    {
+        _orderRepository = orderRepository;
+        _planAccessorService = planAccessorService;
+        _userAccessorService = userAccessorService;
+        _discountAccessorService = discountAccessorService;
+    }
+
+    public async Task<GetOrderDto?> Handle(GetOrderBySessionIdRequest request, CancellationToken cancellationToken)
+    {
+        var order = await _orderRepository.GetOrderBySessionIdAsync(request.SessionId);
+        if (order is null)
+        {
+            return null;
+        }
+
+        var orderDto = _mapper.Map<GetOrderDto>(order);
+        await GetPlanInfo(orderDto);
+        await GetDiscountInfo(orderDto);
+        await GetUserInfo(orderDto);
+        return orderDto;
+    }
+    
+    private async Task GetPlanInfo(GetOrderDto orderDto)
+    {
+        var planResult = await _planAccessorService.GetPlanById(orderDto.PlanId);
+        if (!planResult.IsSuccess)
+        {
+            return;
+        }
+        
+        orderDto.PlanDisplayName = planResult.Value.DisplayName;
+        orderDto.PlanSystemName = planResult.Value.SystemName;
+    }
+    
+    private async Task GetDiscountInfo(GetOrderDto orderDto)
+    {
+        if (orderDto.DiscountId.IsNullOrEmptyOrWhiteSpace())
+        {
+            return;
+        }
+        
+        orderDto.DiscountName = await _discountAccessorService.GetDiscountNameById(orderDto.DiscountId!);
+    }
+    
+    private async Task GetUserInfo(GetOrderDto orderDto)
+    {
+        orderDto.UserEmail = await _userAccessorService.GetEmailByUserIdIfExists(orderDto.UserId);
+    }
+}

@@ -1,0 +1,27 @@
+using System.ComponentModel.DataAnnotations;
+using SeldeLia.DevKit.Application.Commands;
+using SeldeLia.DevKit.Core.Resources;
+using SeldeLia.DevKit.Payment.Resources;
+
+namespace SeldeLia.DevKit.Payment.UseCases.Orders.SetProductOrderAsPaid;
+
+internal class SetProductOrderAsPaidRequest : BaseCommand
+{
+    public SetProductOrderAsPaidRequest(string orderId, string transactionId, string customerId)
+    {
+        OrderId = orderId;
+        TransactionId = transactionId;
+        CustomerId = customerId;
+    }
+
+    [Required(ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(CoreResource))]
+    public string OrderId { get; }
+
+    [Display(Name = "Order_TransactionId",
+             ResourceType = typeof(PaymentResource))]
+    public string TransactionId { get; }
+
+    [Display(Name = "Order_CustomerId",
+             ResourceType = typeof(PaymentResource))]
+    public string CustomerId { get; }
+}
