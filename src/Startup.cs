@@ -59,7 +59,7 @@ public static class Startup
 
     public static void AddInfrastructureServices(this IServiceCollection services)
     {
-        services.AddScoped<StripeService>();
+        services.AddScoped<Infrastructure.PaymentGateways.Stripe.StripeService>();
         services.AddScoped<ZarinpalService>();
         services.AddScoped<PaymentGatewayFactory>();
     }

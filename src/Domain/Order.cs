@@ -177,6 +177,5 @@ public sealed class Order : AggregateRoot
         if (UserId.IsNullOrEmptyOrWhiteSpace()) throw OrderExceptions.UserIdIsRequired();
         if (PlanId.IsNullOrEmptyOrWhiteSpace()) throw OrderExceptions.PlanIdIsRequired();
         if (OrderType is OrderType.SubscriptionRenewal && SubscriptionId.IsNullOrEmptyOrWhiteSpace()) throw OrderExceptions.SubscriptionIdIsRequired();
-        if(PaymentStatus is PaymentStatus.Unpaid && OrderType is OrderType.NewOrder && SubscriptionId.IsNullOrEmptyOrWhiteSpace()) throw OrderExceptions.SubscriptionIdIsRequired();
     }
 }

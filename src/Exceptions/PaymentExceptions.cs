@@ -2,6 +2,7 @@ using SeldeLia.DevKit.Application.Exceptions;
 using SeldeLia.DevKit.Core.Exceptions;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Payment.Resources;
+using ApplicationException = SeldeLia.DevKit.Application.Exceptions.ApplicationException;
 
 namespace SeldeLia.DevKit.Payment.Exceptions;
 

@@ -168,7 +168,7 @@ internal class OrderRepository : MongoDbBaseAggregateRepository<Order>, IOrderRe
         return result.ToDictionary(r => r.Date, r => r.Count);
     }
 
-    public async Task<IEnumerable<(OrderType OrderType, DateTime Date, long Count)>> GetOrdersCountByDayGroupedByOrderType(
+    public async Task<IEnumerable<(OrderType OrderType, DateTime Day, long OrdersCount)>> GetOrdersCountByDayGroupedByOrderType(
         DateTime fromDateTime,
         DateTime toDateTime)
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SeldeLia.DevKit.Application.Srvices;
+using SeldeLia.DevKit.Application.Services;
 using SeldeLia.DevKit.Contracts.Models;
 using SeldeLia.DevKit.Contracts.Services;
 using SeldeLia.DevKit.Core.Extensions;
@@ -85,10 +85,6 @@ internal class StripeService
                 : (long)(amount * (decimal)Math.Pow(10, currency.DecimalDigits));
             var options = new SessionCreateOptions
             {
-                PaymentMethodTypes = new List<string>
-                {
-                    "card"
-                },
                 Customer = customer.Id,
                 LineItems = new List<SessionLineItemOptions>
                 {

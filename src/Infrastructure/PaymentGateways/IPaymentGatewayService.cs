@@ -1,5 +1,4 @@
 using SeldeLia.DevKit.Core.Helpers;
-using SeldeLia.DevKit.Domain.Money;
 
 namespace SeldeLia.DevKit.Payment.Infrastructure.PaymentGateways;
 

@@ -19,7 +19,7 @@ internal class PaymentGatewayFactory
     {
         return gateway switch
         {
-            PaymentGateway.Stripe => _serviceProvider.GetRequiredService<StripeService>(),
+            PaymentGateway.Stripe => _serviceProvider.GetRequiredService<Stripe.StripeService>(),
             PaymentGateway.Zarinpal => _serviceProvider.GetRequiredService<ZarinpalService>(),
             _ => throw new NotSupportedException($"Payment gateway '{gateway}' is not supported.")
         };

@@ -307,7 +307,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
                     return Result.Failure<PaymentVerificationModel>(renewResult.Errors, renewResult.Message);
                 }
             }
-            else if (getOrderResult.Value.OrderType == OrderType.SubscriptionPurchase)
+            else if (getOrderResult.Value.OrderType == OrderType.Subscription)
             {
                 var getPlanResult = await _planService.GetPlanById(getOrderResult.Value.PlanId!);
                 if (!getPlanResult.IsSuccess)
@@ -328,8 +328,8 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
                 paymentVerificationResult.Value.SubscriptionId = createSubscriptionResult.Value!.EntityId;
             }
 
-            var setPaymentOrderAsPaidResult = await _orderService.SetSubscriptionOrderAsPaid(paymentVerificationResult.Value.OrderId, paymentVerificationResult.Value.SubscriptionId, paymentVerificationResult.Value.TransactionId, paymentVerificationResult.Value.CustomerId);
-            if (!setPaymentOrderAsPaidResult.IsSuccess)
+            var setSubscriptionOrderAsPaidResult = await _orderService.SetSubscriptionOrderAsPaid(paymentVerificationResult.Value.OrderId, paymentVerificationResult.Value.SubscriptionId, paymentVerificationResult.Value.TransactionId, paymentVerificationResult.Value.CustomerId);
+            if (!setSubscriptionOrderAsPaidResult.IsSuccess)
             {
                 _logger.LogError("Failed to set the subscription order {OrderId} as paid while verifying the payment!", paymentVerificationResult.Value.OrderId);
             }
