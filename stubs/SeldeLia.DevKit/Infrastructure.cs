@@ -62,7 +62,7 @@ namespace SeldeLia.DevKit.Infrastructure.Database
             {
                 var documentType = property.PropertyType.GetGenericArguments()[0];
                 lock (MapLock) MapClass(documentType);
-                property.SetValue(this, GetType().GetMethod(nameof(GetCollection), BindingFlags.NonPublic | BindingFlags.Static)!
+                property.SetValue(this, typeof(MongoDbContext).GetMethod(nameof(GetCollection), BindingFlags.NonPublic | BindingFlags.Static)!
                     .MakeGenericMethod(documentType).Invoke(null, [database, collectionPrefix + property.Name]));
             }
 
