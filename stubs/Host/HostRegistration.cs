@@ -11,7 +11,27 @@ public sealed class HostOptions
 {
     public string MongoConnectionString { get; set; } = "mongodb://127.0.0.1:27017";
     public string DatabaseName { get; set; } = "payment";
-    public SettingsModel Settings { get; set; } = new();
+    public SettingsModel Settings { get; set; } = new()
+    {
+        Payment =
+        {
+            SuccessUrl = "payment/success", CancelUrl = "payment/cancel", Stripe = { SecretKey = "sk_test_stand_in" },
+            Zarinpal = { MerchantId = "00000000-0000-0000-0000-000000000000", CurrencyToTomanRate = 100_000 }
+        }
+    };
+    // Where Zarinpal's hosts are reached (the Zarinpal stand-in); unset: Zarinpal itself.
+    public Uri? ZarinpalAddress { get; set; }
+}
+
+// Sends the requests for Zarinpal's hosts to the address the host names for them.
+sealed class ZarinpalRouting(Uri? zarinpalAddress) : DelegatingHandler(new HttpClientHandler())
+{
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        if (zarinpalAddress is not null && request.RequestUri!.Host.EndsWith("zarinpal.com"))
+            request.RequestUri = new Uri(zarinpalAddress, request.RequestUri.PathAndQuery);
+        return base.SendAsync(request, cancellationToken);
+    }
 }
 
 public static class HostRegistration
@@ -23,7 +43,7 @@ public static class HostRegistration
         services.AddSingleton<ISettingAccessorService>(new SettingAccessorService(options.Settings));
         services.AddSingleton(new ApplicationSettings { Default = { Url = "http://localhost" } });
         services.AddSingleton(new MongoDbSettings { ConnectionString = options.MongoConnectionString, DatabaseName = options.DatabaseName });
-        services.AddSingleton(new HttpClient());
+        services.AddSingleton(new HttpClient(new ZarinpalRouting(options.ZarinpalAddress)));
         services.AddSingleton<IEncryptionService, EncryptionService>();
         services.AddSingleton<ICulture, Culture>();
         AddBoth<ICurrentUser, CurrentUser>(services);

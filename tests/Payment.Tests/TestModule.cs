@@ -3,6 +3,7 @@ using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using MongoDB.Bson;
 using MongoDB.Driver;
+using System.Text.Json.Nodes;
 using PaymentHost;
 using SeldeLia.DevKit.Application.Extensions;
 using SeldeLia.DevKit.Contracts.IntegrationEvents;
@@ -19,13 +20,17 @@ namespace SeldeLia.DevKit.Payment.Tests;
 static class TestModule
 {
     static readonly MongoServer Mongo = new();
+    public static readonly StripeServer Stripe = new();
+    public static readonly ZarinpalServer Zarinpal = new();
 
     public static IServiceProvider Start()
     {
-        var services = new ServiceCollection().AddPaymentHost(new HostOptions
+        var options = new HostOptions
         {
-            MongoConnectionString = Mongo.ConnectionString, DatabaseName = "payment" + Guid.NewGuid().ToString("N")
-        });
+            MongoConnectionString = Mongo.ConnectionString, DatabaseName = "payment" + Guid.NewGuid().ToString("N"), ZarinpalAddress = new Uri(Zarinpal.BaseAddress)
+        };
+        options.Settings.Payment.Stripe.ApiBase = Stripe.BaseAddress;
+        var services = new ServiceCollection().AddPaymentHost(options);
         services.AddSingleton<ConfirmedOrders>();
         services.AddSingleton<INotificationHandler<OrderConfirmed>>(provider => provider.GetRequiredService<ConfirmedOrders>());
 
@@ -54,6 +59,24 @@ static class TestModule
         order["CreationTime"] = new DateStamp(creationTime).ToBsonDocument();
         orders.ReplaceOne(new BsonDocument("_id", orderId), order);
     }
+}
+
+// What only a test may do to the billing stand-ins: pay a session, give a customer a card.
+static class Billing
+{
+    public static string PayStripeSession(string sessionId)
+    {
+        var session = TestModule.Stripe.Objects[sessionId];
+        session["payment_status"] = "paid";
+        session["status"] = "complete";
+        session["payment_intent"] = "pi_" + Guid.NewGuid().ToString("N");
+        return (string)session["payment_intent"]!;
+    }
+
+    public static void GiveStripeCard(string customerId) =>
+        TestModule.Stripe.Objects["pm_" + customerId] = new JsonObject { ["id"] = "pm_" + customerId, ["object"] = "payment_method", ["type"] = "card", ["customer"] = customerId };
+
+    public static void PayZarinpal(string authority) => TestModule.Zarinpal.Payments[authority]["paid"] = true;
 }
 
 sealed class ConfirmedOrders : INotificationHandler<OrderConfirmed>

@@ -287,7 +287,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
 
             if (getOrderResult.Value.OrderType == OrderType.Product)
             {
-                var setPaymentOrderAsPaidResult = await _orderService.SetProductOrderAsPaid(paymentVerificationResult.Value.OrderId, paymentVerificationResult.Value.CustomerId, "");
+                var setPaymentOrderAsPaidResult = await _orderService.SetProductOrderAsPaid(paymentVerificationResult.Value.OrderId, paymentVerificationResult.Value.TransactionId, paymentVerificationResult.Value.CustomerId);
 
                 if (!setPaymentOrderAsPaidResult.IsSuccess)
                 {

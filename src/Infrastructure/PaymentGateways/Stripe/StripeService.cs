@@ -203,5 +203,5 @@ internal class StripeService : IPaymentGatewayService
 
     private string GetStripeApiKey() => _encryptionService.DecryptText(_settingAccessorService.Settings.Payment.Stripe.SecretKey);
 
-    private StripeClient CreateStripeClient() => new(GetStripeApiKey());
+    private StripeClient CreateStripeClient() => new(GetStripeApiKey(), apiBase: _settingAccessorService.Settings.Payment.Stripe.ApiBase);
 }

@@ -165,7 +165,7 @@ internal class ZarinpalService : IPaymentGatewayService
                 return Result.Failure<PaymentVerificationModel>(_localizer[PaymentResource.VerifyPayment_Failed]);
             }
 
-            var amount = (int)Math.Round(order.Price);
+            var amount = GetAmountInIranianCurrency(order.Price);
 
             var isSandbox = _settingAccessorService.Settings.Payment.Zarinpal.Sandbox;
             var verifyUrl = isSandbox ? ZARINPAL_SANDBOX_VERIFY_URL : ZARINPAL_VERIFY_URL;
