@@ -33,12 +33,18 @@ namespace SeldeLia.DevKit.Domain.Entities
 
     // A point in time (UTC) with its calendar day, stored as plain fields so that queries can filter,
     // sort and group on them.
-    public sealed class DateStamp(DateTime dateTime)
+    public sealed class DateStamp
     {
-        public DateTime DateTime { get; private set; } = dateTime.ToUniversalTime();
-        public int Year { get; private set; } = dateTime.ToUniversalTime().Year;
-        public int Month { get; private set; } = dateTime.ToUniversalTime().Month;
-        public int Day { get; private set; } = dateTime.ToUniversalTime().Day;
+        public DateStamp(DateTime dateTime)
+        {
+            DateTime = dateTime.ToUniversalTime();
+            (Year, Month, Day) = (DateTime.Year, DateTime.Month, DateTime.Day);
+        }
+
+        public DateTime DateTime { get; private set; }
+        public int Year { get; private set; }
+        public int Month { get; private set; }
+        public int Day { get; private set; }
     }
 }
 
