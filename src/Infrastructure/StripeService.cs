@@ -85,6 +85,10 @@ internal class StripeService
                 : (long)(amount * (decimal)Math.Pow(10, currency.DecimalDigits));
             var options = new SessionCreateOptions
             {
+                PaymentMethodTypes = new List<string>
+                {
+                    "card"
+                },
                 Customer = customer.Id,
                 LineItems = new List<SessionLineItemOptions>
                 {

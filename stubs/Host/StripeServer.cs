@@ -39,6 +39,7 @@ public sealed class StripeServer : LoopbackHttpServer
         var (status, session) = Created("cs", "checkout.session", new JsonObject
         {
             ["customer"] = form["customer"], ["mode"] = form["mode"], ["metadata"] = Metadata(form),
+            ["payment_method_types"] = new JsonArray(form.AllKeys.Where(k => k!.StartsWith("payment_method_types[")).Select(k => (JsonNode?)form[k]).ToArray()),
             ["amount_total"] = long.Parse(form["line_items[0][price_data][unit_amount]"] ?? "0"), ["currency"] = form["line_items[0][price_data][currency]"],
             ["success_url"] = form["success_url"], ["cancel_url"] = form["cancel_url"],
             ["payment_status"] = "unpaid", ["status"] = "open", ["payment_intent"] = null

@@ -39,6 +39,7 @@ public class PaymentTests
         Assert.StartsWith("cs_", sessionId);
         Assert.Equal(order.UserId, await _module.Get<UserDirectory>().GetUserIdByEmailIfExists("guest@example.com"));
         Assert.Equal((1250L, "usd", order.Id), ((long)TestModule.Stripe.Objects[sessionId]["amount_total"]!, (string?)TestModule.Stripe.Objects[sessionId]["currency"], (string?)TestModule.Stripe.Objects[sessionId]["metadata"]!["OrderId"]));
+        Assert.Equal(["card"], TestModule.Stripe.Objects[sessionId]["payment_method_types"]!.AsArray().Select(t => (string?)t));
         Assert.Equal(PaymentStatus.Unpaid, order.PaymentStatus);
     }
 

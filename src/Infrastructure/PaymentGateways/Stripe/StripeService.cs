@@ -56,6 +56,7 @@ internal class StripeService : IPaymentGatewayService
 
             var sessionOptions = new SessionCreateOptions
             {
+                PaymentMethodTypes = new List<string> { "card" },
                 Customer = customer.Id,
                 LineItems = new List<SessionLineItemOptions>
                 {
