@@ -6,6 +6,7 @@ using SeldeLia.DevKit.Payment.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SeldeLia.DevKit.Contracts.Domain;
 
@@ -279,6 +280,7 @@ internal class OrderRepository : MongoDbBaseAggregateRepository<Order>, IOrderRe
 
         if (!term.IsNullOrEmptyOrWhiteSpace())
         {
+            term = Regex.Escape(term);
             filters.Add(builder.Or(
                                  builder.Regex(u => u.UserId, new BsonRegularExpression(term, "i")),
                                  builder.Regex(u => u.PlanId, new BsonRegularExpression(term, "i")),

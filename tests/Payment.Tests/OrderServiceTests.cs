@@ -102,6 +102,7 @@ public class OrderServiceTests
             (new() { FromDateTime = new DateTime(2026, 3, 2, 0, 0, 0, DateTimeKind.Utc), ToDateTime = new DateTime(2026, 3, 3, 23, 0, 0, DateTimeKind.Utc) }, [third, second]),
             (new() { Term = " ANN@example.com " }, [second, first]),
             (new() { Term = "transac" }, [third]),
+            (new() { Term = "g.ld" }, []),
         };
         foreach (var (input, expected) in filtered)
             await Search(input, expected.Length, expected);
@@ -199,6 +200,10 @@ public class OrderServiceTests
         Assert.Equal(["03-01:1", "03-02:0", "03-03:1"], series[OrderType.Product]);
         Assert.Equal(["03-01:0", "03-02:0", "03-03:1"], series[OrderType.Subscription]);
         Assert.Equal(["03-01:0", "03-02:0", "03-03:0"], series[OrderType.SubscriptionRenewal]);
+
+        var lateStart = (await Orders.GetOrderTypeInsightsByDay(new SearchInsightsInputDto
+            { FromDateTime = new DateTime(2026, 3, 1, 10, 0, 0), ToDateTime = new DateTime(2026, 3, 3, 2, 0, 0) })).Value!;
+        Assert.Equal(["03-01:0", "03-02:0", "03-03:1"], lateStart.Single(s => s.OrderType == OrderType.Subscription).Data.Select(p => $"{p.Date}:{p.Count}"));
     }
 
     [Fact]

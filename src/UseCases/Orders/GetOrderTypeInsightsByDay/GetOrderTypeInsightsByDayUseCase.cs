@@ -24,7 +24,7 @@ internal class GetOrderTypeInsightsByDayUseCase : BaseQueryHandler, IRequestHand
 
     public async Task<IEnumerable<GetOrderTypeInsightsByDayDto>> Handle(GetOrderTypeInsightsByDayRequest request, CancellationToken cancellationToken)
     {
-        var allDates = Enumerable.Range(0, (request.ToDateTime - request.FromDateTime).Days + 1).Select(offset => request.FromDateTime.AddDays(offset).Date).ToList();
+        var allDates = Enumerable.Range(0, (request.ToDateTime.Date - request.FromDateTime.Date).Days + 1).Select(offset => request.FromDateTime.AddDays(offset).Date).ToList();
         var getDataResultFromRepository = await _orderRepository.GetOrdersCountByDayGroupedByOrderType(request.FromDateTime, request.ToDateTime);
         var groupedByOrderType = getDataResultFromRepository.GroupBy(x => x.Item1).ToDictionary(g => g.Key, g => g.ToDictionary(x => x.Item2.Date, x => x.Item3));
         return Enum.GetValues<OrderType>().Select(orderType =>

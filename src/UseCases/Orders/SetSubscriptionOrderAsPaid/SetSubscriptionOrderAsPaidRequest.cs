@@ -15,6 +15,7 @@ internal class SetSubscriptionOrderAsPaidRequest : BaseCommand
         CustomerId = customerId;
     }
 
+    [Required(ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(CoreResource))]
     public string OrderId { get; }
 
     [Display(Name = "Order_TransactionId",
