@@ -17,7 +17,7 @@ internal class GetOrderTypeInsightsByDayUseCase : BaseQueryHandler, IRequestHand
 {
     private readonly IOrderRepository _orderRepository;
 
-    public GetOrderTypeInsightsByDayUseCase(IOrderRepository orderRepository, IMapper mapper, ILogger<GetOrderTypeInsightsByDayUseCase> orderger) : base(mapper, orderger)
+    public GetOrderTypeInsightsByDayUseCase(IOrderRepository orderRepository, IMapper mapper, ILogger<GetOrderTypeInsightsByDayUseCase> logger) : base(mapper, logger)
     {
         _orderRepository = orderRepository;
     }
@@ -26,7 +26,7 @@ internal class GetOrderTypeInsightsByDayUseCase : BaseQueryHandler, IRequestHand
     {
         var allDates = Enumerable.Range(0, (request.ToDateTime.Date - request.FromDateTime.Date).Days + 1).Select(offset => request.FromDateTime.AddDays(offset).Date).ToList();
         var getDataResultFromRepository = await _orderRepository.GetOrdersCountByDayGroupedByOrderType(request.FromDateTime, request.ToDateTime);
-        var groupedByOrderType = getDataResultFromRepository.GroupBy(x => x.Item1).ToDictionary(g => g.Key, g => g.ToDictionary(x => x.Item2.Date, x => x.Item3));
+        var groupedByOrderType = getDataResultFromRepository.GroupBy(x => x.OrderType).ToDictionary(g => g.Key, g => g.ToDictionary(x => x.Day.Date, x => x.OrdersCount));
         return Enum.GetValues<OrderType>().Select(orderType =>
             {
                 groupedByOrderType.TryGetValue(orderType, out var dateCounts);
