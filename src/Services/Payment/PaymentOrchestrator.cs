@@ -271,8 +271,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
                 return Result.Failure<PaymentVerificationModel>(_localizer[PaymentResource.Payment_Verification_Error]);
             }
 
-            Result<PaymentVerificationModel> paymentVerificationResult;
-            paymentVerificationResult = await _paymentGatewayFactory.GetPaymentGatewayService(getOrderResult.Value.PaymentGateway).VerifyPayment(sessionId);
+            var paymentVerificationResult = await _paymentGatewayFactory.GetPaymentGatewayService(getOrderResult.Value.PaymentGateway).VerifyPayment(sessionId);
             if (!paymentVerificationResult.IsSuccess)
             {
                 return Result.Failure<PaymentVerificationModel>(paymentVerificationResult.Errors, paymentVerificationResult.Message);
@@ -411,22 +410,19 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
     private async Task<Result<CommandResult>> CreateSubscriptionOrder(string userId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, Dictionary<string, string> customOrderAttributes, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
     {
         var dto = GetSubscriptionOrderDto(userId, plan, customOrderAttributes, paymentGateway);
-        var createSubscriptionOrderResult = await _orderService.CreateSubscriptionOrder(dto);
-        return createSubscriptionOrderResult;
+        return await _orderService.CreateSubscriptionOrder(dto);
     }
 
     private async Task<Result<CommandResult>> CreateSubscriptionRenewalOrder(SeldeLia.DevKit.Contracts.Dtos.GetSubscriptionContractDto subscriptionDto, PaymentGateway? paymentGateway, Dictionary<string, string>? customOrderAttributes)
     {
         var createOrderDto = await GetSubscriptionRenewalOrder(subscriptionDto, paymentGateway, customOrderAttributes);
-        var createSubscriptionRenewalOrderResult = await _orderService.CreateSubscriptionRenewalOrder(createOrderDto);
-        return createSubscriptionRenewalOrderResult;
+        return await _orderService.CreateSubscriptionRenewalOrder(createOrderDto);
     }
 
     private async Task<Result<CommandResult>> CreateProductOrder(string userId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, Dictionary<string, string> customOrderAttributes, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
     {
         var dto = GetProductOrderDto(userId, plan, customOrderAttributes, paymentGateway);
-        var createOrderResult = await _orderService.CreateProductOrder(dto);
-        return createOrderResult;
+        return await _orderService.CreateProductOrder(dto);
     }
 
     private CreateSubscriptionOrderDto GetSubscriptionOrderDto(string userId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, Dictionary<string, string>? customOrderAttributes, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
