@@ -1,5 +1,6 @@
 using SeldeLia.DevKit.Application.Services;
 using SeldeLia.DevKit.Contracts.Domain;
+using SeldeLia.DevKit.Contracts.Dtos;
 using SeldeLia.DevKit.Contracts.Services;
 using SeldeLia.DevKit.Core.Extensions;
 using SeldeLia.DevKit.Core.Helpers;
@@ -221,7 +222,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
             var userEmail = await _userService.GetEmailByUserId(getSubscriptionResult.Value!.UserId);
             var planDisplayName = await _planService.GetPlanDisplayNameById(getSubscriptionResult.Value.PlanId);
             var getOrderResult = await _orderService.GetOrder(createOrderResult.Value!.EntityId);
-            var getOrderResultPaymentGateway = getOrderResult.IsSuccess ? getOrderResult.Value!.PaymentGateway : SeldeLia.DevKit.Contracts.Domain.PaymentGateway.None;
+            var getOrderResultPaymentGateway = getOrderResult.IsSuccess ? getOrderResult.Value!.PaymentGateway : PaymentGateway.None;
             var createCheckoutSessionResult = await _paymentGatewayFactory.GetPaymentGatewayService(getOrderResultPaymentGateway).CreateCheckoutSession(createOrderResult.Value.EntityId, getSubscriptionResult.Value.RenewalPrice.Value, userEmail,
                 planDisplayName.IsNullOrEmptyOrWhiteSpace() ? getSubscriptionResult.Value.PlanSystemName : planDisplayName!);
 
@@ -342,7 +343,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
         }
     }
 
-    private async Task<Result<PaymentResultDto>> ProcessFreePayment(string userId, string orderId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, bool isSubscriptionOrder, Dictionary<string, string> customAttributes)
+    private async Task<Result<PaymentResultDto>> ProcessFreePayment(string userId, string orderId, GetPlanContractDto plan, bool isSubscriptionOrder, Dictionary<string, string> customAttributes)
     {
         if (isSubscriptionOrder)
         {
@@ -382,7 +383,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
         });
     }
 
-    private async Task<Result<PaymentResultDto>> ProccessNotFreePayment(string orderId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, string userEmail, bool isSubscriptionOrder, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
+    private async Task<Result<PaymentResultDto>> ProccessNotFreePayment(string orderId, GetPlanContractDto plan, string userEmail, bool isSubscriptionOrder, PaymentGateway paymentGateway)
     {
         var createCheckoutSessionResult = await _paymentGatewayFactory.GetPaymentGatewayService(paymentGateway).CreateCheckoutSession(orderId, plan.FirstOrderPrice, userEmail, plan.DisplayName);
         if (!createCheckoutSessionResult.IsSuccess)
@@ -407,25 +408,25 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
         });
     }
 
-    private async Task<Result<CommandResult>> CreateSubscriptionOrder(string userId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, Dictionary<string, string> customOrderAttributes, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
+    private async Task<Result<CommandResult>> CreateSubscriptionOrder(string userId, GetPlanContractDto plan, Dictionary<string, string> customOrderAttributes, PaymentGateway paymentGateway)
     {
         var dto = GetSubscriptionOrderDto(userId, plan, customOrderAttributes, paymentGateway);
         return await _orderService.CreateSubscriptionOrder(dto);
     }
 
-    private async Task<Result<CommandResult>> CreateSubscriptionRenewalOrder(SeldeLia.DevKit.Contracts.Dtos.GetSubscriptionContractDto subscriptionDto, PaymentGateway? paymentGateway, Dictionary<string, string>? customOrderAttributes)
+    private async Task<Result<CommandResult>> CreateSubscriptionRenewalOrder(GetSubscriptionContractDto subscriptionDto, PaymentGateway? paymentGateway, Dictionary<string, string>? customOrderAttributes)
     {
         var createOrderDto = await GetSubscriptionRenewalOrder(subscriptionDto, paymentGateway, customOrderAttributes);
         return await _orderService.CreateSubscriptionRenewalOrder(createOrderDto);
     }
 
-    private async Task<Result<CommandResult>> CreateProductOrder(string userId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, Dictionary<string, string> customOrderAttributes, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
+    private async Task<Result<CommandResult>> CreateProductOrder(string userId, GetPlanContractDto plan, Dictionary<string, string> customOrderAttributes, PaymentGateway paymentGateway)
     {
         var dto = GetProductOrderDto(userId, plan, customOrderAttributes, paymentGateway);
         return await _orderService.CreateProductOrder(dto);
     }
 
-    private CreateSubscriptionOrderDto GetSubscriptionOrderDto(string userId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, Dictionary<string, string>? customOrderAttributes, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
+    private CreateSubscriptionOrderDto GetSubscriptionOrderDto(string userId, GetPlanContractDto plan, Dictionary<string, string>? customOrderAttributes, PaymentGateway paymentGateway)
     {
         plan.Attributes = plan.Attributes.Merge(customOrderAttributes);
         plan.Attributes = AddPaymentAttributes(plan.Attributes, paymentGateway);
@@ -444,7 +445,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
         };
     }
 
-    private async Task<CreateSubscriptionRenewalOrderDto> GetSubscriptionRenewalOrder(SeldeLia.DevKit.Contracts.Dtos.GetSubscriptionContractDto subscriptionDto, PaymentGateway? paymentGateway, Dictionary<string, string>? customOrderAttributes)
+    private async Task<CreateSubscriptionRenewalOrderDto> GetSubscriptionRenewalOrder(GetSubscriptionContractDto subscriptionDto, PaymentGateway? paymentGateway, Dictionary<string, string>? customOrderAttributes)
     {
         var getPlanResult = await _planService.GetPlanById(subscriptionDto.PlanId);
         if (getPlanResult.IsSuccess)
@@ -456,7 +457,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
         if (paymentGateway == null)
         {
             var getOrderResult = await _orderService.GetOrderBySubscriptionId(subscriptionDto.Id);
-            getOrderResultPaymentGateway = getOrderResult.IsSuccess && getOrderResult.Value != null ? getOrderResult.Value.PaymentGateway : SeldeLia.DevKit.Contracts.Domain.PaymentGateway.None;
+            getOrderResultPaymentGateway = getOrderResult.IsSuccess && getOrderResult.Value != null ? getOrderResult.Value.PaymentGateway : PaymentGateway.None;
         }
         else
         {
@@ -474,7 +475,7 @@ internal class PaymentOrchestrator(IOrderService orderService, ISubscriptionAcce
         };
     }
 
-    private CreateProductOrderDto GetProductOrderDto(string userId, SeldeLia.DevKit.Contracts.Dtos.GetPlanContractDto plan, Dictionary<string, string>? customOrderAttributes, SeldeLia.DevKit.Contracts.Domain.PaymentGateway paymentGateway)
+    private CreateProductOrderDto GetProductOrderDto(string userId, GetPlanContractDto plan, Dictionary<string, string>? customOrderAttributes, PaymentGateway paymentGateway)
     {
         plan.Attributes = plan.Attributes.Merge(customOrderAttributes);
         plan.Attributes = AddPaymentAttributes(plan.Attributes, paymentGateway);
