@@ -24,7 +24,7 @@ public record PricingSnapshot : BaseValueObject
 
   public static PricingSnapshot Create(decimal? planOneTimePrice, decimal? planRecurringPrice, decimal? discountedOneTimePrice, decimal? discountedRecurringPrice)
   {
-    return new PricingSnapshot(planOneTimePrice, planRecurringPrice, discountedOneTimePrice, discountedRecurringPrice); ;
+    return new PricingSnapshot(planOneTimePrice, planRecurringPrice, discountedOneTimePrice, discountedRecurringPrice);
   }
 
   protected override void CheckPolicies()
